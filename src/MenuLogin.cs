@@ -168,7 +168,7 @@ public class MenuLogin : MonoBehaviour
 		if (User.hasFBAccessToken())
 		{
 			// Parse response
-			IDictionary response = (IDictionary)Json.Deserialize(result);
+			IDictionary response = (IDictionary)MiniJSON.Json.Deserialize(result);
 			// Status is read only for Facebook logins; an account login keeps the empty status, so
 			// only the avatar check decides the next scene.
 			IDictionary user = (IDictionary) response["user"];

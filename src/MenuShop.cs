@@ -209,7 +209,7 @@ public class MenuShop : MonoBehaviour
 		coinsCount.text = Convert.ToInt32(shopInventory["coins"]).ToString();
 		
 		// Store
-		User.setCoins(Convert.ToInt32(shopInventory["coins"]));
+		User.setCredit(Convert.ToInt32(shopInventory["coins"]));
 		User.setPowerups(Convert.ToInt32(shopInventory["powerups"]));
 		
 		// Only after counts are known is the tab list requested, so ClearEntries runs before new
@@ -276,7 +276,7 @@ public class MenuShop : MonoBehaviour
 		
 		
 		// With no coins the loading overlay is left on.
-		if (User.hasCoins()) {
+		if (User.getCredit() > 0) {
 			Utils.setLoading(false);
 		}
 		
@@ -329,7 +329,7 @@ public class MenuShop : MonoBehaviour
 		}
 		
 		// Hide coins counter if premium enabled or 7 days equal or left
-		if (User.hasPremium() || Convert.ToInt32(res["isEventEnabled"]) == 0 || Convert.ToInt32(res["remainingDays"]) <= 7) 
+		if (User.isPremium() || Convert.ToInt32(res["isEventEnabled"]) == 0 || Convert.ToInt32(res["remainingDays"]) <= 7) 
 		{
 			GameObject c = GameObject.Find("CoinsCounter");
 			if (c != null) {
@@ -400,7 +400,7 @@ public class MenuShop : MonoBehaviour
 				}
 				else if (b.message.Equals("another purchase is currently in progress", StringComparison.OrdinalIgnoreCase)) 
 				{
-					Utils.showPopUp(gameObject, "Panel", "failedAnotherPending");
+					Utils.showPopUp(gameObject, "Panel", "failedAnotherPending", "ico_warning", Localization.instance.Get("PopUpTitleWarning"), b.message, false);
 				}
 				
 				break;
@@ -510,7 +510,7 @@ public class MenuShop : MonoBehaviour
 		Utils.setLoading(true);
 		
 		// A player with no coins goes back to the splash scene, not home.
-		if (User.hasCoins()) {
+		if (User.getCredit() > 0) {
 			StartCoroutine("LoadDelayed", "MenuHome");
 		}
 		else {
