@@ -21,12 +21,13 @@ public class Host : IDisposable
 
 	public Host()
 	{
-		Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", Path.Combine(Path.GetTempPath(), "playerprefs-tests.txt"));
+		Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", Path.Combine(Path.GetTempPath(), "playerprefs-tests-" + Environment.ProcessId + ".txt"));
 		Engine.Reset();
 		PlayerPrefs.DeleteAll();
 		FacebookCombo.logout();
 		User.clear();
 		Utils.ClearTournamentUsersCache();
+		Utils.activeTournaments = 0;
 		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
 		probe.Start();
 		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
