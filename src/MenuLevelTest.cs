@@ -286,7 +286,7 @@ public class MenuLevelTest : MonoBehaviour
 		
 		Utils.setLoading(false);
 		
-		showNextQuestion();
+		if(info.Count > 0) showNextQuestion();
 	}
 	
 	void getQuestionsFailed(string errors)

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.Json.Nodes;
 using GameServer;
 using Prime31;
 using UnityEngine;
@@ -19,7 +20,8 @@ public class Host : IDisposable
 	public readonly StringWriter errors = new StringWriter();
 	readonly TextWriter stderr = Console.Error;
 
-	public Host()
+	/// <summary>editSeed, where given, changes the seed data that this test's server starts from.</summary>
+	public Host(Action<JsonObject> editSeed = null)
 	{
 		Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", Path.Combine(Path.GetTempPath(), "playerprefs-tests-" + Environment.ProcessId + ".txt"));
 		Engine.Reset();
@@ -32,7 +34,15 @@ public class Host : IDisposable
 		probe.Start();
 		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
 		probe.Stop();
-		server = new StandInServer(Path.Combine(AppContext.BaseDirectory, "seed.json"));
+		string seed = Path.Combine(AppContext.BaseDirectory, "seed.json");
+		if (editSeed != null)
+		{
+			JsonObject data = JsonNode.Parse(File.ReadAllText(seed)).AsObject();
+			editSeed(data);
+			seed = Path.Combine(Path.GetTempPath(), "seed-tests-" + Environment.ProcessId + ".json");
+			File.WriteAllText(seed, data.ToJsonString());
+		}
+		server = new StandInServer(seed);
 		server.Start(port);
 		Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:" + port + "/");
 		Console.SetError(errors);

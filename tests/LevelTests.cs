@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text.Json.Nodes;
 using GameServer;
 using UnityEngine;
 using Xunit;
@@ -105,6 +106,16 @@ Panel
 			host.Send("PopUpYesNo", "OnOk");
 			Assert.Equal("MenuLogin", Application.loadedLevelName);
 			Assert.Equal("", host.errors.ToString());
+		}
+		using (Host host = new Host(seed => seed["level_test_questions"] = new JsonArray()))
+		{
+			host.LogIn("newbie@example.com", "secret");
+			host.Scene(LevelTestScene);
+			host.Run();
+			Assert.Equal("ChallengeQuestionsNotFound", host.PopUpText());
+			Assert.Equal(99, host.server.Players.Find(p => p.name == "Newbie").level);
+			host.Send("PopUpYesNo", "OnOk");
+			Assert.Equal("MenuLogin", Application.loadedLevelName);
 		}
 	}
 
