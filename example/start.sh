@@ -9,5 +9,5 @@ dotnet stubs/GameServer/bin/Debug/net10.0/GameServer.dll "$PORT" &
 SERVER=$!
 trap 'kill $SERVER' EXIT
 export GAME_SERVER_URL="http://127.0.0.1:$PORT/"
-until curl -s -o /dev/null "$GAME_SERVER_URL"; do sleep 0.2; done
+until (echo > "/dev/tcp/127.0.0.1/$PORT") 2>/dev/null; do sleep 0.2; done
 dotnet example/bin/Debug/net10.0/Example.dll
