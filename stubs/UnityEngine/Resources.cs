@@ -82,7 +82,7 @@ namespace UnityEngine
 			return levels[0];
 		}
 
-		// Splits at sep outside quotes, brackets and parentheses; empty parts dropped.
+		// Splits at sep outside quotes and brackets; empty parts dropped.
 		static List<string> Split(string s, char sep)
 		{
 			List<string> parts = new List<string>();
@@ -107,11 +107,11 @@ namespace UnityEngine
 				{
 					quoted = true;
 				}
-				else if (ch == '[' || ch == '(')
+				else if (ch == '[')
 				{
 					depth++;
 				}
-				else if (ch == ']' || ch == ')')
+				else if (ch == ']')
 				{
 					depth--;
 				}
@@ -178,10 +178,6 @@ namespace UnityEngine
 
 		static object Value(Type type, string s, GameObject root)
 		{
-			if (s == "null")
-			{
-				return null;
-			}
 			if (s.StartsWith("@"))
 			{
 				GameObject go = s.Length == 1 ? root : root.transform.Find(s.Substring(1))?.gameObject;
@@ -211,20 +207,11 @@ namespace UnityEngine
 				}
 				return list;
 			}
-			if (type.IsEnum)
-			{
-				return Enum.Parse(type, s);
-			}
 			if (type == typeof(Color) || type == typeof(Color32))
 			{
 				byte[] b = Convert.FromHexString(s.Substring(1));
 				Color32 c = new Color32(b[0], b[1], b[2], b.Length > 3 ? b[3] : (byte)255);
 				return type == typeof(Color) ? (object)(Color)c : c;
-			}
-			if (type == typeof(Vector3))
-			{
-				float[] v = s.Trim('(', ')').Split(',').Select(n => float.Parse(n, CultureInfo.InvariantCulture)).ToArray();
-				return new Vector3(v[0], v[1], v[2]);
 			}
 			return Convert.ChangeType(s, type, CultureInfo.InvariantCulture);
 		}
