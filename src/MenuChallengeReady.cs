@@ -7,6 +7,14 @@ using System.Collections;
 public class MenuChallengeReady : MonoBehaviour
 {
 	/// <summary>
+	/// Sent by the scene's play button: opens the popup for the message that goes with the challenge.
+	/// </summary>
+	public void Play()
+	{
+		Utils.showPopUpStartChallenge(this);
+	}
+
+	/// <summary>
 	/// Called by PopUpStartChallenge: sends the message to the rival, keeps a new challengeData
 	/// with this player as Player1 and goes to the countdown.
 	/// </summary>

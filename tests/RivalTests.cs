@@ -193,8 +193,7 @@ Panel
 			Object.DontDestroyOnLoad(rival.gameObject);
 			host.Scene("Panel\n  MenuChallengeReady\n    + MenuChallengeReady");
 			host.Run();
-			Utils.showPopUpStartChallenge(GameObject.Find("MenuChallengeReady").GetComponent<MenuChallengeReady>());
-			host.Run();
+			host.Send("Panel/MenuChallengeReady", "Play");
 			Assert.True(host.Exists("PopUpStartChallenge/Anchor/Tutorial"));
 			host.Type("PopUpStartChallenge/Anchor/Message", "  Good luck!  ");
 			host.Send("PopUpStartChallenge", "OnSubmit");

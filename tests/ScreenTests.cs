@@ -343,6 +343,7 @@ Panel
 ");
 			Transform child = GameObject.Find("Child").transform;
 			child.localScale = new Vector3(2, 2, 2);
+			GameObject.Find("Fill").transform.localScale = new Vector3(2, 2, 1);
 			host.Run();
 
 			Assert.Equal(Color.red, GameObject.Find("Avatar/4_base").GetComponent<UISprite>().color);
@@ -364,8 +365,7 @@ Panel
 			Engine.RunFrames(1);
 			Assert.Equal(new Vector3(1, 0.5f, 2), child.localScale);
 
-			float fill = (Screen.height - Screen.width * ((1024f - 397f) / 768f)) / 397f;
-			Assert.Equal(new Vector3(fill, fill, 1), GameObject.Find("Fill").transform.localScale);
+			Assert.Equal(new Vector3(1, 1, 1), GameObject.Find("Fill").transform.localScale);
 			Assert.Equal("", host.errors.ToString());
 		}
 	}

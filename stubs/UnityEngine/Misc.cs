@@ -30,12 +30,12 @@ namespace UnityEngine
 	{
 		public static int width
 		{
-			get { return 1280; }
+			get { return 768; }
 		}
 
 		public static int height
 		{
-			get { return 720; }
+			get { return 1024; }
 		}
 	}
 
