@@ -2,8 +2,8 @@ using UnityEngine;
 using System.Collections;
 
 /// <summary>
-/// One tournament on the home list: both players, the score, the bucket it was sorted into and a
-/// mark for unread messages. Its FlipOnY tells the home screen OnFlip.
+/// One tournament on the home list: both players, the score, the last challenges won or lost, the
+/// bucket it was sorted into and a mark for unread messages. Its FlipOnY tells the home screen OnFlip.
 /// </summary>
 public class TournamentFlipButton : MonoBehaviour
 {
@@ -18,6 +18,10 @@ public class TournamentFlipButton : MonoBehaviour
 	/// </summary>
 	public GameObject[] states;
 	public GameObject messagesMark;
+	/// <summary>
+	/// One mark per last challenge ([{winner_id}], newest last); the rest stay off.
+	/// </summary>
+	public UILabel[] lastChallengeMarks;
 
 	/// <summary>
 	/// owner and joined come as the server sent them; rivalWins and myWins are already the
@@ -42,6 +46,15 @@ public class TournamentFlipButton : MonoBehaviour
 			NGUITools.SetActive(states[i], i == bucket - 1);
 		}
 		NGUITools.SetActive(messagesMark, hasMessages);
+		for (int i = 0; i < lastChallengeMarks.Length; i++)
+		{
+			NGUITools.SetActive(lastChallengeMarks[i].gameObject, i < lastChallenges.Count);
+			if (i < lastChallenges.Count)
+			{
+				bool won = "" + System.Convert.ToInt32(((IDictionary)lastChallenges[i])["winner_id"]) == User.getID();
+				lastChallengeMarks[i].text = won ? "Won" : "Lost";
+			}
+		}
 		flipOnY.listener = listener;
 	}
 

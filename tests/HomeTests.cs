@@ -42,6 +42,9 @@ Panel
 			List<TournamentFlipButton> buttons = Grid<TournamentFlipButton>();
 			Assert.Equal(new[] { "Peter", "Lucia", "John", "Olga" }, buttons.Select(b => b.theirName.text));
 			Assert.Equal("Maria", buttons[0].myName.text);
+			Assert.Equal(new[] { "Won", "Lost" }, buttons[2].lastChallengeMarks.Select(m => m.text));
+			Assert.True(buttons[2].lastChallengeMarks.All(m => m.gameObject.activeSelf));
+			Assert.DoesNotContain(buttons[0].lastChallengeMarks, m => m.gameObject.activeSelf);
 			Assert.True(host.Exists("TutorialNewGame"));
 
 			// OnFlip keeps one button open
