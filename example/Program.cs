@@ -17,7 +17,7 @@ public static class Program
 		Console.WriteLine("Commands: send PATH METHOD [ARG] | type PATH TEXT | escape | quit");
 		Settle();
 		string line;
-		while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
+		while (!Application.quitRequested && (line = Console.ReadLine()) != null && line.Trim() != "quit")
 		{
 			string[] words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
 			if (words.Length == 0)
@@ -59,8 +59,8 @@ public static class Program
 		}
 	}
 
-	// Runs frames until the game is idle, then prints the label texts that appeared and the
-	// level that was loaded.
+	// Runs frames until the game is idle, then prints the label texts that appeared, the level
+	// that was loaded and "quit" when the game asked to quit, which ends the example.
 	static void Settle()
 	{
 		string level = Application.loadedLevelName;
@@ -77,6 +77,10 @@ public static class Program
 		if (Application.loadedLevelName != level)
 		{
 			Console.WriteLine("level loaded: " + Application.loadedLevelName);
+		}
+		if (Application.quitRequested)
+		{
+			Console.WriteLine("quit");
 		}
 	}
 }

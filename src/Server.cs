@@ -7,7 +7,8 @@ using MiniJSON;
 /// The game's REST client. Each static call sends one request, signed with the authentication
 /// token, from a coroutine of a hidden object kept across scenes; the answer raises the call's
 /// success event with the response body, or its failed event with the server's "errors" text (else
-/// the WWW error). The routes are listed in stubs/GameServer/Program.cs.
+/// the WWW error). A 401 to a request signed with the player's token marks the session lost, so
+/// MenuLogin warns at its next start. The routes are listed in stubs/GameServer/Program.cs.
 /// </summary>
 public class Server : MonoBehaviour
 {
@@ -41,14 +42,14 @@ public class Server : MonoBehaviour
 	public static void Register()
 	{
 		post("users", form("name", User.getName(), "email", User.getEmail(), "password", User.getPassword()),
-			r => registerSuccessEvent?.Invoke(r), e => registerFailedEvent?.Invoke(e));
+			r => registerSuccessEvent?.Invoke(r), e => registerFailedEvent?.Invoke(e), false);
 	}
 
 	public static void Login()
 	{
 		WWWForm f = User.hasFBAccessToken() ? form("access_token", User.getFbAccessToken(), "provider", "facebook")
 			: form("email", User.getEmail(), "password", User.getPassword());
-		post("users/sign_in", f, loggedIn, e => loginFailedEvent?.Invoke(e));
+		post("users/sign_in", f, loggedIn, e => loginFailedEvent?.Invoke(e), false);
 	}
 
 	/// <summary>
@@ -72,7 +73,7 @@ public class Server : MonoBehaviour
 
 	public static void ResetPassword(string email)
 	{
-		post("users/password", form("email", email), r => resetPasswordSuccess?.Invoke(r), e => resetPasswordFailed?.Invoke(e));
+		post("users/password", form("email", email), r => resetPasswordSuccess?.Invoke(r), e => resetPasswordFailed?.Invoke(e), false);
 	}
 
 	public static void PutProfile()
@@ -228,12 +229,16 @@ public class Server : MonoBehaviour
 		send(new WWW(url(path) + (path.Contains("?") ? "&" : "?") + "auth_token=" + Uri.EscapeDataString(User.getAuthenticationToken())), success, failed);
 	}
 
-	private static void post(string path, WWWForm f, Action<string> success, Action<string> failed)
+	/// <summary>
+	/// signed is false for the calls made before there is a session (register, login, password
+	/// reset), whose 401 means a wrong password.
+	/// </summary>
+	private static void post(string path, WWWForm f, Action<string> success, Action<string> failed, bool signed = true)
 	{
-		send(new WWW(url(path), f), success, failed);
+		send(new WWW(url(path), f), success, failed, signed);
 	}
 
-	private static void send(WWW www, Action<string> success, Action<string> failed)
+	private static void send(WWW www, Action<string> success, Action<string> failed, bool signed = true)
 	{
 		if (instance == null)
 		{
@@ -241,10 +246,10 @@ public class Server : MonoBehaviour
 			DontDestroyOnLoad(holder);
 			instance = holder.AddComponent<Server>();
 		}
-		instance.StartCoroutine(instance.answer(www, generation, success, failed));
+		instance.StartCoroutine(instance.answer(www, generation, success, failed, signed));
 	}
 
-	private IEnumerator answer(WWW www, int sentIn, Action<string> success, Action<string> failed)
+	private IEnumerator answer(WWW www, int sentIn, Action<string> success, Action<string> failed, bool signed)
 	{
 		while (!www.isDone)
 		{
@@ -260,6 +265,10 @@ public class Server : MonoBehaviour
 		}
 		else
 		{
+			if (signed && www.error.StartsWith("401"))
+			{
+				PlayerPrefs.SetInt(User.hasFBAccessToken() ? "FacebookForceLogin" : "ForceLogin", 1);
+			}
 			IDictionary body = Json.Deserialize(www.text) as IDictionary;
 			failed(body != null && body["errors"] is string ? (string)body["errors"] : www.error);
 		}

@@ -86,6 +86,36 @@ public class LoginRulesTests
 		}
 	}
 
+	[Fact]
+	public void A401ToASignedCallMarksTheSessionLostButAWrongPasswordDoesNot()
+	{
+		using (Host host = new Host())
+		{
+			User.setEmail("maria@example.com");
+			User.setPassword("wrong");
+			Server.Login();
+			host.Run();
+			Assert.Equal(0, PlayerPrefs.GetInt("ForceLogin"));
+
+			host.LogIn("maria@example.com", "secret");
+			User.setAuthenticationToken("forgotten");
+			string error = null;
+			Action<string> failed = e => error = e;
+			Server.getTrophiesFailed += failed;
+			Server.GetTrophies();
+			host.Run();
+			Server.getTrophiesFailed -= failed;
+			Assert.Equal("You need to sign in first", error);
+			Assert.Equal(1, PlayerPrefs.GetInt("ForceLogin"));
+			Assert.Equal(0, PlayerPrefs.GetInt("FacebookForceLogin"));
+
+			User.setFbAccessToken("fb-token");
+			Server.GetTrophies();
+			host.Run();
+			Assert.Equal(1, PlayerPrefs.GetInt("FacebookForceLogin"));
+		}
+	}
+
 	static bool Marked(string field)
 	{
 		return GameObject.Find("PopUpRegister/Anchor/" + field + "/Background").GetComponent<UISprite>().color == Color.red;
