@@ -120,9 +120,8 @@ public class MenuChallenge : MonoBehaviour
             for (int i = 0; i < optionsBackgrounds.childCount; i++ )
             {
                 Color c = Utils.GetColorForIndex(i);
-                // Colour channels are 0 to 1 floats, so adding 20 pushes each channel past 1 for
-                // hover and pressed.
-                Color cOver = new Color(c.r + 20f, c.g + 20f, c.b + 20f, 1.0f);
+                // Hover and pressed are 20 steps of 255 lighter on each channel.
+                Color cOver = new Color(c.r + 20f / 255f, c.g + 20f / 255f, c.b + 20f / 255f, 1.0f);
                 GameObject background = optionsBackgrounds.Find("opt" + i).gameObject;
                 background.GetComponent<UISprite>().color = c;
                 background.GetComponent<UIButtonColor>().defaultColor = c;
@@ -182,6 +181,7 @@ public class MenuChallenge : MonoBehaviour
             else 
             {
                 isAudioQuestion = true;
+                audioSource.Stop();
                 NGUITools.SetActive(AudioRoot, true);
                 AudioQuestion.text = currentQuestion.Question;
                 NGUITools.SetActive(AudioButtonVeil, true);
@@ -397,12 +397,12 @@ public class MenuChallenge : MonoBehaviour
 
 
     /// <summary>
-    /// On resume, the current question is recorded as a wrong answer with 0 score. Setting the
-    /// pause to 0 moves on to the next question on the next frame.
+    /// On resume, the current question, if still unanswered, is recorded as a wrong answer with 0
+    /// score. Setting the pause to 0 moves on to the next question on the next frame.
     /// </summary>
     private void OnApplicationPause(bool paused)
     {
-        if (!paused)
+        if (!paused && inputAllowed)
         {
             inputAllowed = false;
             timeBar.pause();

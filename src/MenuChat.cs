@@ -111,7 +111,7 @@ public class MenuChat : MonoBehaviour {
 		Server.getChatMessagesFailed -= GetChatMessagesFailed;
 		Server.postChatMessageSuccess -= PostChatMessageSuccess;
 		Server.postChatMessageFailed -= PostChatMessageFailed;
-		PlayerPrefs.DeleteKey("BackToScene");
+		PlayerPrefs.DeleteKey("ChatBackScene");
 	}
 	
 	void GetChatMessagesSuccess(string result) {
@@ -148,15 +148,15 @@ public class MenuChat : MonoBehaviour {
 				messageTime = string.Empty + messageDate.Hour.ToString ("d2") + ":" + messageDate.Minute.ToString ("d2") + ":" + messageDate.Second.ToString ("d2") + " (" + messageDate.Day.ToString ("d2") + "/" + messageDate.Month.ToString ("d2") + "/" + messageDate.Year + ")";
 				messageText = (string)messageData["body"];
 				AddChatMessage(isMe, messageTime, messageText, messageColor, messageMark);
+				reposition = true;
 				
 				
 			}
 			
 		}
 		
-		// Repositioning waits for LateUpdate so the table is laid out once after all new entries
-		// are added; that fires OnTableRepositioned, which resets the scroll position.
-		reposition = true;
+		// With new entries, repositioning waits for LateUpdate so the table is laid out once after
+		// all of them are added; that fires OnTableRepositioned, which resets the scroll position.
 		
 	}
 	

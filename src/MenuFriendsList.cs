@@ -114,6 +114,7 @@ public class MenuFriendsList : MonoBehaviour {
 		// Evitar multiclick
 		if(Time.timeSinceLevelLoad - lastPagingTime < maxPagingLapse) return;
 		lastPagingTime = Time.timeSinceLevelLoad;
+		if(userDataList == null) return;
 		
 		int nFriendsToShow = friendsPerPage;
 		// Limits the page to what remains: with 23 users and index 19 already shown, 23 - 20 = 3
@@ -125,8 +126,9 @@ public class MenuFriendsList : MonoBehaviour {
         if (nFriendsToShow > 0 && sp != null && sp.enabled)
 		{
 			// Pages only while the spring panel is moving after a drag past y 200. The child-count
-			// check stops the same page from being added twice.
-			if(draggablePanel.transform.localPosition.y > 200f && buttonsGrid.transform.childCount < lastShownFriendIndex + 1 + nFriendsToShow) {
+			// check, which allows the one child kept besides the shown friends, stops the same page
+			// from being added twice.
+			if(draggablePanel.transform.localPosition.y > 200f && buttonsGrid.transform.childCount <= lastShownFriendIndex + 1 + nFriendsToShow) {
 				showNextFriends (nFriendsToShow);
 			}
 		}
@@ -313,8 +315,10 @@ public class MenuFriendsList : MonoBehaviour {
 	}
 	
 	void OnDestroy() {
-		// Removes the list object built by addUser along with the menu.
+		// Removes the list object built by addUser along with the menu, and a pending search's handlers.
 		DestroyImmediate( GameObject.Find("userDataList") );
+		Server.searchUserSuccessEvent -= OnGetFacebookUserSuccess;
+		Server.searchUserFailedEvent -= OnGetFacebookUserFailed;
 	}
 	
 	void GetFacebookFriends() {

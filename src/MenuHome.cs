@@ -220,7 +220,7 @@ public class MenuHome : MonoBehaviour
 	public void RefreshTournamentsList()
 	{
 		// borramos la lista para volver a pedirla
-		if(buttonsGrid.transform.childCount >= 2)
+		if(buttonsGrid.transform.childCount >= 1)
 		{
 			// Prevents overlapping refreshes. Cleared by tournaments success or failure and by
 			// academic failure; academic success chains to tournaments, which clears it.

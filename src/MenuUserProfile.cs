@@ -104,6 +104,14 @@ public class MenuUserProfile : MonoBehaviour {
 		
 	}
 	
+	void OnDestroy() {
+		// A friend request still pending when the screen goes must not call it back.
+		Server.postFriendSuccess -= FriendSuccess;
+		Server.postFriendFailed -= FriendFailed;
+		Server.deleteFriendSuccess -= FriendSuccess;
+		Server.deleteFriendFailed -= FriendFailed;
+	}
+	
 	void onSearchUserSuccess(string result) {
 		IList friendsList =  (IList)MiniJSON.Json.Deserialize(result);
 		
@@ -280,9 +288,15 @@ public class MenuUserProfile : MonoBehaviour {
 	
 	/// <summary>
 	/// Both add and delete events are hooked for every toggle; the success and failure handlers
-	/// unhook all four, so only one request should be in flight at a time.
+	/// unhook all four. Unhooking them first keeps one hook each when a second tap comes before the
+	/// reply, so only the first reply flips the state.
 	/// </summary>
 	public void ToggleFriend() {
+		Server.postFriendSuccess -= FriendSuccess;
+		Server.postFriendFailed -= FriendFailed;
+		Server.deleteFriendSuccess -= FriendSuccess;
+		Server.deleteFriendFailed -= FriendFailed;
+		
 		Server.postFriendSuccess += FriendSuccess;
 		Server.postFriendFailed += FriendFailed;
 		

@@ -119,10 +119,10 @@ public class PopUpLogin : MonoBehaviour {
 	{
 		cancelFocus();
 		
-		// The name needs more than 3 characters and the password more than 1, and neither may
-		// still be the placeholder text.
+		// The name needs more than 3 characters and the password at least 1, as on registering, and
+		// neither may still be the placeholder text.
 		if ( nameLabel.text.Length > 3 && ! nameLabel.text.Equals(this.cueName) &&
-			 passwordLabel.text.Length > 1 && ! passwordLabel.text.Equals(this.cuePassword))
+			 passwordLabel.text.Length > 0 && ! passwordLabel.text.Equals(this.cuePassword))
 		{
 			Debug.Log("LOGGING IN");
 			User.setEmail(nameLabel.text);

@@ -12,8 +12,9 @@ public class ScalableSprite : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
         origScale = transform.localScale;
-        // This requires a parent. It is read unguarded here and again in Update.
-        lastFatherScale = transform.parent.localScale;
+        // Starting from scale one makes the first Update apply a parent's starting scale. This
+        // requires a parent; it is read unguarded in Update.
+        lastFatherScale = new Vector3(1.0f, 1.0f, 1.0f);
 	}
 	
 	// Update is called once per frame

@@ -42,12 +42,14 @@ Panel
 	public void ChallengeRoundScoresEachQuestionForThisPlayer()
 	{
 		using (Host host = new Host())
+		using (System.Net.HttpListener files = ScreenTests.Serve(out string url))
 		{
 			host.LogIn("maria@example.com", "secret");
 			ChallengeData data = Challenge(new UserData("2", "Peter", "0"),
 				Question(1, "text", "", "She ___ a student."),
 				Question(2, "image", Url("missing.png"), "What is in the picture?"),
-				Question(3, "audio", Url("trophies?auth_token=" + User.getAuthenticationToken()), "What did you hear?"));
+				Question(3, "audio", url + "clip.wav", "What did you hear?"),
+				Question(4, "audio", url + "clip.wav", "And now?"));
 			ChallengeAnswer rivals = new ChallengeAnswer();
 			data.Player1Answers.Add(rivals);
 			host.Scene(ChallengeScene);
@@ -76,13 +78,19 @@ Panel
 			Assert.NotNull(GameObject.Find("Camera").GetComponent<AudioSource>().clip);
 			Engine.RunFrames(10);
 			Answer(host, true);
+			// Answered while its 2 s clip still plays: the next clip plays, and the timer starts after it.
+			Engine.RunFrames(21);
+			host.Run();
+			Engine.RunFrames(40 + 10);
+			Answer(host, true);
 			Engine.RunFrames(21);
 			host.Run();
 
 			Assert.Equal("MenuChallengeResult", Application.loadedLevelName);
 			Assert.Same(rivals, data.Player1Answers.Single());
 			List<ChallengeAnswer> mine = data.Player2Answers;
-			Assert.Equal(new[] { 1, 2, 3 }, mine.Select(a => a.QuestionID));
+			Assert.Equal(new[] { 1, 2, 3, 4 }, mine.Select(a => a.QuestionID));
+			Assert.InRange(mine[3].ElapsedTime, 0.3f, 0.7f);
 			Assert.InRange(mine[0].ElapsedTime, 1.45f, 1.65f);
 			Assert.Equal((int)(1000 - mine[0].ElapsedTime * 70), mine[0].Score);
 			Assert.Equal((0, "are"), (mine[1].Score, mine[1].givenAnswer));
@@ -93,7 +101,8 @@ Panel
 	}
 
 	// Score = (int)(1000 - 70 * seconds on the TimeBar): no floor, 1000 when answered before the timer
-	// starts, 0 when wrong; a resumed pause records a wrong answer at once.
+	// starts, 0 when wrong; a resumed pause records a wrong answer at once, unless the question was
+	// answered.
 	[Fact]
 	public void ChallengeScoreAndResumedPause()
 	{
@@ -104,6 +113,10 @@ Panel
 			host.Scene(ChallengeScene);
 			host.Run();
 			Answer(host, true);
+			Engine.Pause(true);
+			Engine.Pause(false);
+			Assert.Single(data.Player1Answers);
+			Assert.Equal(Right, Sprite("Stars/s0").color);
 			Engine.RunFrames(21 + 10 + 300);
 			Answer(host, true);
 			Engine.RunFrames(21 + 10 + 20);

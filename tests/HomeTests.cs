@@ -84,6 +84,10 @@ Panel
 			host.Scene(HomeScene);
 			host.Run();
 			Assert.Equal("You need to sign in first", host.PopUpText());
+			// With no buttons yet, a refresh still asks again.
+			host.LogIn("maria@example.com", "secret");
+			host.Send("MenuHome", "RefreshTournamentsList");
+			Assert.Equal(4, Grid<TournamentFlipButton>().Count);
 		}
 	}
 

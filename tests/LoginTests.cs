@@ -20,7 +20,7 @@ Panel
 			host.Run();
 			host.Send("MenuLogin", "CreateAccount");
 			host.Type("PopUpRegister/Anchor/Name", "newcomer");
-			host.Type("PopUpRegister/Anchor/Password", "secret");
+			host.Type("PopUpRegister/Anchor/Password", "x");
 			host.Type("PopUpRegister/Anchor/Email", "newcomer@example.com");
 			host.Send("PopUpRegister", "OnSubmit");
 
@@ -29,6 +29,13 @@ Panel
 			Assert.Equal("PopUpRegistrationOK", host.PopUpText());
 			host.Send("PopUpYesNo", "OnOk");
 			Assert.Equal("MenuAvatar", Application.loadedLevelName);
+
+			// The one-letter password that registering took also logs in.
+			host.Scene(MenuLoginScene);
+			host.Run();
+			host.Send("MenuLogin", "LoginAccount");
+			LogInThroughPopUp(host, "newcomer", "x");
+			Assert.False(host.Exists("PopUpLogin"));
 			Assert.Equal("", host.errors.ToString());
 		}
 	}

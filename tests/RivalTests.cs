@@ -155,17 +155,26 @@ Panel
 			FacebookCombo.login();
 			User.setFbAccessToken(FacebookCombo.getAccessToken());
 			Facebook.friends.Add(("Anna", "100005"));
+			Facebook.friends.Add(("Ben", "100009"));
 			Utils.maxActiveTournamentsForPremium = 25;
 			Utils.activeTournaments = 0;
 			host.Scene(NewChallengeScene);
 			host.Run();
 			host.Send("MenuNewChallenge", "Facebook");
 			Assert.Equal("MenuFriendsList", Application.loadedLevelName);
-			host.Scene(FriendsScene.Replace("PER_PAGE", "10"));
+			host.Scene(FriendsScene.Replace("PER_PAGE", "2"));
 			host.Run();
 			Assert.Equal("MenuFriendsListSubtitleFacebook", host.Label("Subtitle"));
+			Assert.Equal(new[] { "Anna" }, Contacts().Select(c => c.nameLabel.text));
+			// The last friend alone still makes a page.
+			Engine.RunFrames(25);
+			panel = GameObject.Find("Scroll").GetComponent<UIDraggablePanel>();
+			panel.transform.localPosition = new Vector3(0f, 300f, 0f);
+			panel.GetComponent<SpringPanel>().enabled = true;
+			panel.onDragFinished();
+			host.Run();
 			contacts = Contacts();
-			Assert.Equal(new[] { "Anna" }, contacts.Select(c => c.nameLabel.text));
+			Assert.Equal(new[] { "Anna", "Ben" }, contacts.Select(c => c.nameLabel.text));
 
 			string invited = null;
 			System.Action<string> dialogDone = url => invited = url;

@@ -26,11 +26,19 @@ public class ScreenTests
 			Assert.Equal("10:02:30 (01/05/2024)", host.Label("Table/2_ChatEntry/Time"));
 			Assert.Equal("avatar_icon_layer_4_3", Sprite("Table/2_ChatEntry/Icon/5_mark"));
 
+			// A poll with nothing new leaves the player's scroll where it is; a new message resets it.
+			Transform scroll = GameObject.Find("Scroll").transform;
+			scroll.localPosition = new Vector3(0f, 300f, 0f);
+			Engine.RunFrames(61);
+			host.Run();
+			Engine.RunFrames(2);
+			Assert.Equal(300f, scroll.localPosition.y);
 			host.Type("Input", "See |you| soon");
 			host.Send("MenuChat", "SendChatMessage");
 			Message sent = host.server.Messages.Last();
 			Assert.Equal((1, 2, "See you soon"), (sent.sender_id, sent.receiver_id, sent.body));
 			Assert.Equal("See you soon", host.Label("Table/3_ChatEntry/Message"));
+			Assert.Equal(0f, scroll.localPosition.y);
 			Assert.Equal("", host.Label("Input/Label"));
 
 			host.Send("MenuChat", "Back");
@@ -343,8 +351,10 @@ Panel
 ");
 			Transform child = GameObject.Find("Child").transform;
 			child.localScale = new Vector3(2, 2, 2);
+			GameObject.Find("Parent").transform.localScale = new Vector3(0.5f, 0.5f, 1);
 			GameObject.Find("Fill").transform.localScale = new Vector3(2, 2, 1);
 			host.Run();
+			Assert.Equal(new Vector3(1, 1, 2), child.localScale);
 
 			Assert.Equal(Color.red, GameObject.Find("Avatar/4_base").GetComponent<UISprite>().color);
 			Assert.Equal("avatar_layer_4_3", Sprite("Avatar/5_mark"));
@@ -525,7 +535,7 @@ Panel
 	}
 
 	/// <summary>A tiny local file server: face.png (a 136x136 PNG header), clip.wav (2 s header), text, else 404.</summary>
-	static HttpListener Serve(out string url)
+	public static HttpListener Serve(out string url)
 	{
 		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
 		probe.Start();

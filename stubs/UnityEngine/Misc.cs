@@ -269,6 +269,11 @@ namespace UnityEngine
 			endTime = Engine.time + (clip != null ? clip.length : 0f);
 		}
 
+		public void Stop()
+		{
+			endTime = 0;
+		}
+
 		public static void PlayClipAtPoint(AudioClip clip, Vector3 position)
 		{
 		}
