@@ -135,12 +135,7 @@ Panel
 			Assert.Equal("MenuFriendsListSubtitleFriends", host.Label("Subtitle"));
 			Assert.Equal(new[] { "Peter" }, Contacts().Select(c => c.nameLabel.text));
 
-			Engine.RunFrames(25);
-			UIDraggablePanel panel = GameObject.Find("Scroll").GetComponent<UIDraggablePanel>();
-			panel.transform.localPosition = new Vector3(0f, 300f, 0f);
-			panel.GetComponent<SpringPanel>().enabled = true;
-			panel.onDragFinished();
-			host.Run();
+			DragPastTheEnd(host);
 			List<ContactFlipButton> contacts = Contacts();
 			Assert.Equal(new[] { "Peter", "John" }, contacts.Select(c => c.nameLabel.text));
 
@@ -167,12 +162,7 @@ Panel
 			Assert.Equal("MenuFriendsListSubtitleFacebook", host.Label("Subtitle"));
 			Assert.Equal(new[] { "Anna" }, Contacts().Select(c => c.nameLabel.text));
 			// The last friend alone still makes a page.
-			Engine.RunFrames(25);
-			panel = GameObject.Find("Scroll").GetComponent<UIDraggablePanel>();
-			panel.transform.localPosition = new Vector3(0f, 300f, 0f);
-			panel.GetComponent<SpringPanel>().enabled = true;
-			panel.onDragFinished();
-			host.Run();
+			DragPastTheEnd(host);
 			contacts = Contacts();
 			Assert.Equal(new[] { "Anna", "Ben" }, contacts.Select(c => c.nameLabel.text));
 
@@ -231,6 +221,17 @@ Panel
 	{
 		Transform grid = GameObject.Find("Scroll/Grid").transform;
 		return Enumerable.Range(0, grid.childCount).Select(i => grid.GetChild(i).GetComponent<ContactFlipButton>()).Where(c => c != null).ToList();
+	}
+
+	/// <summary>A drag past y 200 a second after the list opened, as MenuFriendsList pages on.</summary>
+	static void DragPastTheEnd(Host host)
+	{
+		Engine.RunFrames(25);
+		UIDraggablePanel panel = GameObject.Find("Scroll").GetComponent<UIDraggablePanel>();
+		panel.transform.localPosition = new Vector3(0f, 300f, 0f);
+		panel.GetComponent<SpringPanel>().enabled = true;
+		panel.onDragFinished();
+		host.Run();
 	}
 
 	static void Click(Host host, GameObject target, string method)
