@@ -272,11 +272,11 @@ public class MenuRanking : MonoBehaviour
 		
 		
 		entriesRoot.Reposition();
-		UIDraggablePanel threePhaseChallengesReference = scrollPanel.GetComponent<UIDraggablePanel>();
-        if (threePhaseChallengesReference != null) {
+		UIDraggablePanel draggablePanel = scrollPanel.GetComponent<UIDraggablePanel>();
+        if (draggablePanel != null) {
 			// Resets scroll to the top of the new list.
-			threePhaseChallengesReference.repositionClipping = true;
-            threePhaseChallengesReference.ResetPosition();
+			draggablePanel.repositionClipping = true;
+            draggablePanel.ResetPosition();
         }
 		
 		SpringPanel sp = scrollPanel.GetComponent<SpringPanel>();

@@ -192,8 +192,8 @@ public class MenuUserProfile : MonoBehaviour {
 		Total.text = "" + gamesTotal;
 		
 		// Avatar
-		AvatarColorSet asd = Utils.getAvatarColorSet(userData.ColorSet);
-		avatar.primaryColor = asd.primaryColor;
+		AvatarColorSet colorSet = Utils.getAvatarColorSet(userData.ColorSet);
+		avatar.primaryColor = colorSet.primaryColor;
 		avatar.markIndex = userData.Mark;
 		
 		avatar.RefreshNow();
