@@ -397,7 +397,7 @@ public class MenuHome : MonoBehaviour
 			{
 				for(int ccc = 0; ccc < churros[cc].Count; ccc++)
 				{
-					IDictionary challenge = (IDictionary)churros[cc][ccc];
+					IDictionary challenge = churros[cc][ccc];
 					
 					// pedimos la info del usuario
 					IDictionary challengeDataMy = (IDictionary)challenge["owner"];

@@ -24,7 +24,7 @@ public class MenuRanking : MonoBehaviour
 	void Start()
 	{
 		// Guarded here, unlike the shop, so a scene without analytics still opens.
-		if ((bool) GoogleAnalytics.instance) {
+		if (GoogleAnalytics.instance) {
 			GoogleAnalytics.instance.LogScreen ("Ranking");
 		}
 		// Calculate tabs

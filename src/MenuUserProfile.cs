@@ -185,7 +185,7 @@ public class MenuUserProfile : MonoBehaviour {
 		int gamesTotal = userData.GamesWon + userData.GamesLost;
 		// Guarding zero games keeps the fill at 0 instead of dividing by zero; 3 won and 1 lost
 		// gives 0.75.
-		WonPercentage.fillAmount = gamesTotal > 0 ? (float)userData.GamesWon / (float)(gamesTotal) : 0.0f;
+		WonPercentage.fillAmount = gamesTotal > 0 ? (float)userData.GamesWon / gamesTotal : 0.0f;
 		
 		Won.text = "" + userData.GamesWon;
 		Lost.text = "" + userData.GamesLost;

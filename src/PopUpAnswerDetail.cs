@@ -110,7 +110,7 @@ public class PopUpAnswerDetail : MonoBehaviour
 		
 		// Bar width is proportional to a 10-second limit: 5 seconds gives 355 of 710, and 0
 		// seconds hides the bar.
-		float scaleX = timeBarWidth * ((float)time/timeLimit);
+		float scaleX = timeBarWidth * (time/timeLimit);
 		
 		if (scaleX > 0.01f)
 		{

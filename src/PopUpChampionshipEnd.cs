@@ -42,7 +42,7 @@ public class PopUpChampionshipEnd : MonoBehaviour {
 		// Init must run before Start, because these totals come from the counts it stores.
 		this.total = this.lost + this.won + this.tied;
 		// Share won: 6 won out of 10 played fills the circle to 0.6; none played leaves it empty.
-		this.endingCircleValue = this.total > 0 ? (float)this.won/(float)this.total : 0f;
+		this.endingCircleValue = this.total > 0 ? (float)this.won/this.total : 0f;
 		
 		this.lostLabel.text = "" + this.lost;
 		this.totalLabel.text = "" + this.total;
