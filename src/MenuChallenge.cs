@@ -351,8 +351,7 @@ public class MenuChallenge : MonoBehaviour
     /// </summary>
     private int getScore(float elapsedTime)
     {
-        int score = (int)(maxPossibleScore - elapsedTime * 70);
-        return score;
+        return (int)(maxPossibleScore - elapsedTime * 70);
     }
 
     void OnEnable()

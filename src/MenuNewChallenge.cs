@@ -158,8 +158,7 @@ public class MenuNewChallenge : MonoBehaviour
 		ChallengeData data = cd.AddComponent<ChallengeData>();
 		
 		// Get player data and set it as player 1
-		UserData player1 = User.getAsUserData();
-		data.Player1 = player1;
+		data.Player1 = User.getAsUserData();
 			
 		// Set academic to true to have normal duration turn and turn counts
 		data.isAcademic = true;		

@@ -70,9 +70,7 @@ public class PopUpChampionshipEnd : MonoBehaviour {
 				this.elapsedTime = 1f;
 			}
 			
-			float circleValue = 0f;
-			
-			circleValue = this.endingCircleValue * this.elapsedTime;
+			float circleValue = this.endingCircleValue * this.elapsedTime;
 						
 			
 			if (circleValue >= this.endingCircleValue)			

@@ -363,7 +363,7 @@ public class User {
 	
 	public static UserData getAsUserData() {
 		
-		UserData userData = new UserData(
+		return new UserData(
 			User.getID(),
 			User.getName(),
 			User.getFbID(),
@@ -374,8 +374,6 @@ public class User {
 			User.getWriting(),
 			User.getListening(),
 			User.getProvider());
-		
-		return userData;
 	}
 
 	public static void SetIsPromoChampionship(bool value)

@@ -23,7 +23,7 @@ public class UserData {
 	/// LEVELS[0] is the default level used by User.getLevel and the Level field below.
 	/// </summary>
 	public static int[] LEVELS = {99,0,1,2};
-	public int Level = 99;
+	public int Level = LEVELS[0];
 
 	public static int NEWBIE_THEME = 15;
 	public int HoursPlayed = 0;
