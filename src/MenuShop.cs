@@ -301,13 +301,13 @@ public class MenuShop : MonoBehaviour
 	{
 		// Parse premium list
 		IDictionary res = (IDictionary) Json.Deserialize(result);
-		IList coins = (IList) res["list"];
+		IList premiums = (IList) res["list"];
 		int location = Convert.ToInt32(res["location"]);
 		
 		// Fill entries
-		for (int i=0; i<coins.Count; i++)
+		for (int i=0; i<premiums.Count; i++)
 		{
-			IDictionary entry = (IDictionary) coins[i];
+			IDictionary entry = (IDictionary) premiums[i];
 			GameObject o = NGUITools.AddChild(entriesRoot.gameObject, (GameObject)Resources.Load(productNames[Convert.ToInt32(entry["prep_id"])]));
 			o.name = productNames[Convert.ToInt32(entry["prep_id"])];
 			ShopEntry s = o.GetComponent<ShopEntry>();

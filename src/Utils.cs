@@ -290,23 +290,23 @@ public class Utils
 	/// </summary>
 	public static string[] RandomizeStrings(string[] arr)
 	{
-		string[] array = new string[arr.Length];
+		string[] shuffled = new string[arr.Length];
 		bool[] taken = new bool[arr.Length];
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < shuffled.Length; i++)
 		{
-			int num;
+			int index;
 			do 
 			{
 				// Rejection sampling: it retries until an untaken slot appears, so late picks may
 				// need several tries.
-				num = _random.Next() % arr.Length;
+				index = _random.Next() % arr.Length;
 			}
-			while (taken[num]);
-			taken[num] = true;
-			array[i] = arr[num];
-			arr[num] = string.Empty;
+			while (taken[index]);
+			taken[index] = true;
+			shuffled[i] = arr[index];
+			arr[index] = string.Empty;
 		}
-		return array;
+		return shuffled;
 	}
 
 	public static string GetRandomString(int length)
